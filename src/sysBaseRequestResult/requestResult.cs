@@ -1,0 +1,9 @@
+namespace sysBaseRequestResult
+{
+    public class requestResult
+    {
+        public bool success;
+        public string result;
+        public string message;
+    }
+}

@@ -1,0 +1,10 @@
+insert into bscDataBill values (1, 'SaleOrderNo', 'SaleOrder', 'SaleOrderD', 'sOrderNo', 'sOrderNo', '1', '1', '销售订单', 'sOrderNo');
+insert into bscdataperson values ('u01', '张三', 'D01');
+insert into bscdataperson values ('u02', '李四', 'D02');
+insert into bscDataBillD values (1, 'SaleOrderD');
+insert into bscDataBillD values (1, 'SaleOrderFee');
+insert into SysParam values ('CompanyName', '示例公司');
+insert into bscDataFormRight values (1, 'u01', 'fview');
+insert into bscDataFormRight values (1, 'u01', 'fadd');
+insert into bscDataBillField values (1, 2, 'sCustomer', '客户', 'bscCustomer');
+insert into bscDataBillField values (1, 1, 'sOrderNo', '单号', '');
