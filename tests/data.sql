@@ -8,3 +8,5 @@ insert into bscDataFormRight values (1, 'u01', 'fview');
 insert into bscDataFormRight values (1, 'u01', 'fadd');
 insert into bscDataBillField values (1, 2, 'sCustomer', '客户', 'bscCustomer');
 insert into bscDataBillField values (1, 1, 'sOrderNo', '单号', '');
+insert into bscDataFormRight values (1, 'u02', 'fmodify');
+insert into bscDataFormRight values (1, 'u02', 'fadd');
