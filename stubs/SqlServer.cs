@@ -107,9 +107,9 @@ class SqlServer
                             w.Write((byte)0xD1);
                             for (i = 0; i < rd.FieldCount; i++)
                             {
-                                byte[] v = U.GetBytes(rd.GetValue(i).ToString());
-                                w.Write((ushort)(rd.IsDBNull(i) ? 0xFFFF : v.Length));
-                                w.Write(rd.IsDBNull(i) ? new byte[0] : v);
+                                byte[] v = rd.IsDBNull(i) ? null : U.GetBytes(rd.GetValue(i).ToString());
+                                w.Write((ushort)(v == null ? 0xFFFF : v.Length));
+                                if (v != null) w.Write(v);
                             }
                         }
                         more = rd.NextResult();
