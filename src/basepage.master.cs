@@ -25,7 +25,7 @@ public class Base_BasePage : System.Web.UI.MasterPage
     protected HiddenField HidBscDataBillDCount;
     protected HiddenField HidTableMainExplainStr;
     protected HiddenField HidMainLookupDefined;
-    protected ContentPlaceHolder _;
+    protected ContentPlaceHolder ContentPlaceHolder1;
     protected System.Web.UI.HtmlControls.HtmlForm form1;
 
     protected void Page_Load(object sender, EventArgs e)
