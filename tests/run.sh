@@ -7,7 +7,7 @@ url=http://127.0.0.1:8088
 for i in $(seq 60); do curl -sf -o /dev/null $url/login.aspx && break; sleep 1; done
 for u in u01 u02; do curl -s -c run/$u -d "user=$u&password=p${u#u}" $url/login.aspx > /dev/null; done
 pass=0 fail=0
-# check <job> <cookie jar> <page> <text>...: the page holds every text
+# check <case> <cookie jar> <page> <text>...: the page holds every text
 check() {
   page=$(curl -s -b run/$2 "$url/$3")
   for t in "${@:4}"; do
